@@ -41,6 +41,8 @@ namespace SLMediaPlayer
             mediaElement.DownloadProgressChanged += new RoutedEventHandler(mediaElement_DownloadProgressChanged);
             mediaElement.MediaEnded += new RoutedEventHandler(mediaElement_MediaEnded);
             mediaElement.BufferingProgressChanged += new RoutedEventHandler(mediaElement_BufferingProgressChanged);
+            mediaElement.MediaFailed += new EventHandler<ExceptionRoutedEventArgs>(mediaElement_MediaFailed);
+            mediaElement.MouseMove += new MouseEventHandler(mediaElement_MouseMove);
 
             #endregion
 
@@ -739,7 +741,7 @@ namespace SLMediaPlayer
         /// <returns>无</returns>
         private void volumeButton_Click(object sender, RoutedEventArgs e)
         {
-            SetMediaMute(mediaElement.IsMuted);
+            SetMediaMute(!mediaElement.IsMuted);
         }
 
         /// <summary>
