@@ -752,7 +752,8 @@ namespace SLMediaPlayer
         /// <returns>无</returns>
         private void playSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (mediaElement.CanSeek)
+            // Stop resets the slider to 0, and that reset must not start the stopped player again.
+            if (mediaElement.CanSeek && mediaElement.CurrentState != MediaElementState.Stopped)
             {
                 mediaElement.Pause();
                 // The slider runs from 0 to 1 as a fraction of the duration. For example, 0.25 of
