@@ -267,7 +267,7 @@ namespace SLMediaPlayer
             {
                 _event.WaitOne();
             }
-            else
+            else if (args.SocketError != System.Net.Sockets.SocketError.Success)
             {
                 FireError("Connect failed: " + args.SocketError);
             }

@@ -63,7 +63,7 @@ namespace SLMediaPlayer.Tests
         }
 
         [Fact]
-        public void NetStreamRefusesAReplyLongerThanTheCount()
+        public async Task NetStreamRefusesAReplyLongerThanTheCount()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -89,7 +89,7 @@ namespace SLMediaPlayer.Tests
             stream.Open("clip.bin", FileAccess.Read, FileShare.Read, FileMode.Open);
             Exception error = Assert.Throws<Exception>(() => stream.Read(new byte[4], 0, 4));
             Assert.Equal("Read file failed.", error.Message);
-            peer.Wait();
+            await peer;
             listener.Stop();
         }
     }

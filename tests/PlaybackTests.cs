@@ -53,7 +53,7 @@ namespace SLMediaPlayer.Tests
         }
 
         [Fact]
-        public void HttpAddressIsDownloadedThenPlayed()
+        public async Task HttpAddressIsDownloadedThenPlayed()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -75,7 +75,7 @@ namespace SLMediaPlayer.Tests
             OnUi(() => Player.SetMediaPath("http://127.0.0.1:" + port + "/clip.bin"));
             WaitForPageCall("_onStateChanged_(3)");
             Assert.Equal("00:00:02", OnUi(() => Player.lblTotalTime.Text));
-            server.Wait();
+            await server;
             listener.Stop();
         }
 
