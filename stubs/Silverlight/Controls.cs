@@ -143,7 +143,7 @@ namespace System.Windows.Controls
                 _value = Math.Max(_minimum, Math.Min(_maximum, value));
                 if (_value != oldValue && ValueChanged != null)
                 {
-                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(oldValue, _value));
+                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>());
                 }
             }
         }
