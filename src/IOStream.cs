@@ -46,18 +46,35 @@ namespace SLMediaPlayer
                 else
                 {
                     //切换到UI线程上操作，操作完成后向事件通知对象发信号
+                    // A script exception is flagged and rethrown after the wait, as in Read.
+                    bool except = false;
                     _disp.BeginInvoke(() =>
                     {
-                        _OpenAndReadHeadTail(fileName, access, share, mode);
-                        _event.Set();
+                        try
+                        {
+                            _OpenAndReadHeadTail(fileName, access, share, mode);
+                        }
+                        catch (Exception ex)
+                        {
+                            except = true;
+                        }
+                        finally
+                        {
+                            _event.Set();
+                        }
                     });
                     //在当前线程等待，直到前面切换到UI线程操作的线程完成发出信号
                     _event.WaitOne();
+
+                    if (except == true)
+                    {
+                        throw new IOException();
+                    }
                 }
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -75,16 +92,15 @@ namespace SLMediaPlayer
 
             string str = _Read(0, _header.Length);
             Convert.FromBase64String(str).CopyTo(_header, 0);
-            // The header cache is treated as full even when the decoded data is shorter, so the
-            // first 256 KB of positions are always served from _header.
-            _headerLength = _header.Length;
+            // A file shorter than the header cache is held in it whole, and its length ends the cache.
+            _headerLength = Math.Min(_header.Length, _totalLength);
 
             _tailLength = _tail.Length;
-            // If the two caches would overlap, the tail is shortened by the header size. For
+            // If the two caches would overlap, the tail is shortened by the header cache's size. For
             // example, with a 400 KB file, 256 + 256 > 400, so the tail length becomes 0 and no
             // bytes are cached at the end.
             if (_tailLength + _headerLength > _totalLength)
-                _tailLength -= _headerLength;
+                _tailLength -= _header.Length;
             // The tail read starts at total length minus tail length, so the cached bytes line up
             // with the last positions of the file.
             _Seek(_totalLength - _tailLength, SeekOrigin.Begin);
@@ -187,8 +203,11 @@ namespace SLMediaPlayer
                 if (readLength + _currentPos >= _headerLength)
                     readLength = _headerLength - _currentPos;
 
-                Array.Copy(_header, Convert.ToInt32(_currentPos), buffer, 0, Convert.ToInt32(readLength));
+                Array.Copy(_header, Convert.ToInt32(_currentPos), buffer, offset, Convert.ToInt32(readLength));
                 _currentPos += (long)readLength;
+                // The script side reads on from its own position, so it is moved to where the header ends.
+                if (_currentPos == _headerLength)
+                    Seek(_currentPos, SeekOrigin.Begin);
 
                 return Convert.ToInt32(readLength);
             }
@@ -203,7 +222,7 @@ namespace SLMediaPlayer
                 // This maps a stream position into _tail. For example, with a 1000-byte total and
                 // a 256-byte tail, position 800 maps to index 800 + 256 - 1000 = 56.
                 Array.Copy(_tail, Convert.ToInt32(_currentPos + _tailLength - _totalLength),
-                    buffer, 0, Convert.ToInt32(readLength));
+                    buffer, offset, Convert.ToInt32(readLength));
 
                 _currentPos += (long)readLength;
                 return Convert.ToInt32(readLength);
@@ -253,7 +272,7 @@ namespace SLMediaPlayer
                     return 0;
 
                 byte[] buf = Convert.FromBase64String(str);
-                buf.CopyTo(buffer, 0);
+                buf.CopyTo(buffer, offset);
                 _currentPos += buf.Length;
 
                 return buf.Length;
@@ -297,7 +316,7 @@ namespace SLMediaPlayer
                 {
                     // Every call makes a script round trip, so callers cache the result in
                     // _totalLength.
-                    return Convert.ToInt32(HtmlPage.Plugin.Invoke("GetStreamLength", _handle));
+                    return Convert.ToInt64(HtmlPage.Plugin.Invoke("GetStreamLength", _handle));
                 }
                 catch (Exception ex)
                 {
@@ -422,9 +441,8 @@ namespace SLMediaPlayer
             try
             {
                 // The position returned by the script becomes the new local position.
-                // Convert.ToInt32 limits this to values that fit in an int.
                 _currentPos =
-                    Convert.ToInt32(HtmlPage.Plugin.Invoke("SeekStream", _handle, (double)offset, origin));
+                    Convert.ToInt64(HtmlPage.Plugin.Invoke("SeekStream", _handle, (double)offset, origin));
                 return _currentPos;
             }
             catch (Exception ex)

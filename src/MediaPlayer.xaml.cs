@@ -258,6 +258,10 @@ namespace SLMediaPlayer
                 mediaElement.BufferingTime = new TimeSpan(0, 0, 5);
                 mediaElement.SetSource(e.Result);
             }
+            else if (e.Error != null)
+            {
+                MessageBox.Show("Failed: " + e.Error.Message);
+            }
         }
 
         #endregion
@@ -459,7 +463,7 @@ namespace SLMediaPlayer
             balanceSlider.Value = 0;
             lblBalance.Text = "Balance：0%";
 
-            lblBufferingTime.Text = "Buffer：30s";
+            lblBufferingTime.Text = string.Format("Buffer：{0}s", mediaElement.BufferingTime.TotalSeconds);
         }
 
         /// <summary>

@@ -299,8 +299,11 @@ namespace SLMediaPlayer
             if (_socket != null)
             {
                 // Shutdown comes before Close so both directions end before the socket is
-                // released.
-                _socket.Shutdown(SocketShutdown.Both);
+                // released. A socket whose connect failed has nothing to shut down.
+                if (_socket.Connected)
+                {
+                    _socket.Shutdown(SocketShutdown.Both);
+                }
                 _socket.Close();
                 _socket = null;
             }

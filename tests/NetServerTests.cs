@@ -63,6 +63,19 @@ namespace SLMediaPlayer.Tests
         }
 
         [Fact]
+        public void NetStreamOpensAgainAfterAFailedConnect()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            NetStream stream = new NetStream("127.0.0.1", port, null);
+            // Each Open closes the failed socket and connects anew.
+            Assert.Throws<Exception>(() => stream.Open("clip.bin", FileAccess.Read, FileShare.Read, FileMode.Open));
+            Assert.Throws<Exception>(() => stream.Open("clip.bin", FileAccess.Read, FileShare.Read, FileMode.Open));
+        }
+
+        [Fact]
         public async Task NetStreamRefusesAReplyLongerThanTheCount()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

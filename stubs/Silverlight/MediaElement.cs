@@ -64,7 +64,7 @@ namespace System.Windows.Controls
 
         public bool IsMuted { get; set; }
 
-        public TimeSpan BufferingTime { get; set; }
+        public TimeSpan BufferingTime { get; set; } = TimeSpan.FromSeconds(5);
 
         /// <summary>
         /// Opens an absolute URI: a file read from disk, or an http address read through the BCL.
