@@ -30,7 +30,7 @@ namespace SLMediaPlayer
             this.Loaded += new RoutedEventHandler(MediaPlayer_Loaded);
             // The full-screen flag can change without this control's own calls, so layout and
             // toolbar state follow the host event.
-            Application.Current.Host.Content.FullScreenChanged += new EventHandler(Content_Resized);
+            Application.Current.Host.Content.FullScreenChanged += new EventHandler(Content_FullScreenChanged);
 
             #region 设置播放器事件
 
@@ -670,7 +670,7 @@ namespace SLMediaPlayer
         /// <param name="sender">系统自动生成的事件参数，默认写法</param>
         /// <param name="e">系统自动生成的事件参数，默认写法</param>
         /// <returns>无</returns>
-        private void Content_Resized(object sender, EventArgs e)
+        private void Content_FullScreenChanged(object sender, EventArgs e)
         {
             if (Application.Current.Host.Content.IsFullScreen)
             {
