@@ -143,9 +143,8 @@ namespace SLMediaPlayer
                 m_Timer.Start();
             }
 
-            DateTime changed = DateTime.Now;
             // m_DoubleClickTicks starts at 0, so the first press is never a double click.
-            if (changed.Ticks - m_DoubleClickTicks < m_DoubleClickInterval)
+            if (DateTime.Now.Ticks - m_DoubleClickTicks < m_DoubleClickInterval)
             {
                 if (this.IsSpecial)
                 {

@@ -204,7 +204,7 @@ namespace SLMediaPlayer
                     readLength = _headerLength - _currentPos;
 
                 Array.Copy(_header, Convert.ToInt32(_currentPos), buffer, offset, Convert.ToInt32(readLength));
-                _currentPos += (long)readLength;
+                _currentPos += readLength;
                 // The script side reads on from its own position, so it is moved to where the header ends.
                 if (_currentPos == _headerLength)
                     Seek(_currentPos, SeekOrigin.Begin);
@@ -224,7 +224,7 @@ namespace SLMediaPlayer
                 Array.Copy(_tail, Convert.ToInt32(_currentPos + _tailLength - _totalLength),
                     buffer, offset, Convert.ToInt32(readLength));
 
-                _currentPos += (long)readLength;
+                _currentPos += readLength;
                 return Convert.ToInt32(readLength);
             }
 

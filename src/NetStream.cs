@@ -223,9 +223,7 @@ namespace SLMediaPlayer
 
             if (retLen > 0)
             {
-                byte[] buf = Recv(retLen);
-
-                return buf;
+                return Recv(retLen);
             }
 
             return null;
