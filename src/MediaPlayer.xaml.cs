@@ -285,7 +285,7 @@ namespace SLMediaPlayer
                 _stream.Open(str, FileAccess.Read, FileShare.Read, System.IO.FileMode.Open);
 
                 // Zero buffering time lets playback start as soon as data arrives from the stream.
-                mediaElement.BufferingTime = new TimeSpan(0, 0, 0);
+                mediaElement.BufferingTime = TimeSpan.Zero;
                 mediaElement.SetSource(_stream);
             }
             catch (Exception ex)
@@ -451,7 +451,7 @@ namespace SLMediaPlayer
             // 像素高度
             lblHeight.Text = "Height：" + mediaElement.NaturalVideoHeight.ToString();
             // 视频时长
-            _duration = mediaElement.NaturalDuration.HasTimeSpan ? mediaElement.NaturalDuration.TimeSpan : TimeSpan.FromMilliseconds(0);
+            _duration = mediaElement.NaturalDuration.HasTimeSpan ? mediaElement.NaturalDuration.TimeSpan : TimeSpan.Zero;
             // Only hours, minutes and seconds are shown, so 25 hours display as 01:00:00.
             lblTotalTime.Text = string.Format("{0:00}:{1:00}:{2:00}", _duration.Hours, _duration.Minutes, _duration.Seconds);
             // 设置默认为80%的音量
